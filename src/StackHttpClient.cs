@@ -87,7 +87,7 @@ namespace lorrevia.com.Bridge.Common {
     }
 
     /// <summary>
-    /// HttpClient再利用図
+    /// HttpClient再利用関数
     /// </summary>
     /// <param name="inStackHttpClient">再利用したいHttpClient</param>
     public static void SetStackHttpClient(StackHttpClient inStackHttpClient) {
